@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Objects;
 using System.Data.Objects.DataClasses;
+using System.Linq;
 using System.Linq.Expressions;
 
 namespace BrilaNia.PromocionesPlugin.PromocionesUtils
@@ -18,6 +20,14 @@ namespace BrilaNia.PromocionesPlugin.PromocionesUtils
 
 
             return mainQuery.Include(path);
+        }
+
+        /// <summary>
+        /// The largest value of the selector, or its default when the source is empty.
+        /// </summary>
+        public static TResult MaxIfAny<T, TResult>(this IEnumerable<T> source, Func<T, TResult> selector)
+        {
+            return source.Any() ? source.Max(selector) : default(TResult);
         }
 
         /// <summary>
