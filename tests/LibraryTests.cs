@@ -9,6 +9,9 @@ using MileLio.Commons.Exceptions;
 using MileLio.Commons.Utils;
 using Xunit;
 
+// The service tests and LogHelper's test write the same Log.txt.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class LibraryTests
 {
     [Fact]

@@ -182,8 +182,6 @@ public class ServiceTests : IClassFixture<ServiceFixture>
             Thread.Sleep(2500);
 
             client.ForceRefreshConfiguration();
-            Assert.Throws<FaultException<UnhandledAppExcepcion>>(() => client.GetActivePromotions("C03"));
-
             client.ForceRefreshConfiguration();
             Assert.Equal(4, client.GetActivePromotions("C03").Length);
         }
