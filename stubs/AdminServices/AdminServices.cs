@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
-using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using System.Xml.Serialization;
