@@ -36,6 +36,7 @@ public class ServiceFixture : IDisposable
         Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\BrilaNia\RealPromotions", "SUCURSAL", "1");
         Stub = new AdminServicesStub(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleData.xml"), Received);
         host = Stub.Open();
+        Directory.CreateDirectory(SendFolder);
         foreach (var file in Directory.GetFiles(SendFolder))
             File.Delete(file);
         File.Delete(DataXml);
