@@ -423,7 +423,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
                             var count = fileList.Count >= 3 ? 3 : fileList.Count;
                             for (int i = 0; i < count; i++)
                             {
-                                var item = fileList.ElementAt(i);
+                                var item = fileList.First();
                                 InitiateDownload(item.Key, item.Value,
                                                  FileDownloadCompleted,
                                                  item.Key);
