@@ -285,13 +285,17 @@ namespace BrilaNia.PromocionesPlugin.PromocionesUtils
 
 
         /// <summary>
-        /// Copies editor values back into Fields before closing. Custom controls have no Editor, so
-        /// their Value stays as it was set by the caller or the control.
+        /// Validates each editor, so a required field left empty or never edited keeps the dialog
+        /// open with its error shown, then copies editor values back into Fields before closing.
+        /// Custom controls have no Editor, so their Value stays as it was set by the caller or the
+        /// control.
         /// </summary>
         private void Accept_Click(object sender, RoutedEventArgs e)
         {
             try
             {
+                if (Fields.Any(f => f.Editor != null && !f.Editor.DoValidate()))
+                    return;
                 foreach (var f in Fields)
                 {
                     if (f.Editor != null)

@@ -94,6 +94,8 @@ namespace BrilaNia.PromocionesPlugin.PromocionesUtils
                     } 
                     mo.Dispose();
                 }
+                moc.Dispose();
+                mc.Dispose();
                 macAddress = macAddress.Replace(":", "");
                 return macAddress;
             }
