@@ -110,6 +110,9 @@ public class ServiceTests : IClassFixture<ServiceFixture>
         Assert.Equal(PromoActionsEnum.GIFT, big[1].Action);
         Assert.Equal("Regalo: un par de medias", big[1].Message);
 
+        var excluded = client.AnalizeInvoice(Factura("1", 250, "ZAP01", "ZAP01", "MED01"), new long[] { 1 }, "C01");
+        Assert.Equal(new long[] { 2, 3 }, excluded.Select(a => a.PromoID));
+
         var small = client.AnalizeInvoice(Factura("2", 150, "ZAP01", "ZAP02", "MED01"), new long[0], "C02").Single();
         Assert.Equal(3, small.PromoID);
         Assert.Equal(5m, small.Discount);

@@ -91,7 +91,8 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
 
                 if (PromocionesService.GrupoPromocionesActivo != null)
                 {
-                    List<long> deshabilitarPromo = new List<long>();
+                    // The promotions the caller excludes start the list, so they never apply.
+                    List<long> deshabilitarPromo = new List<long>(promotionsNOTApply ?? new long[0]);
 
                     // Order matters: promotions run by ascending Orden, so a lower Orden wins when
                     // two promotions disable each other.
@@ -207,8 +208,8 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
             // 10 the file records 10.
             inv.PromoDiscount = (double)promosResult.Where(x => x.Action == PromoActionsEnum.DISCOUNT).MaxIfAny(x => x.Discount);
 
-            var stream = new StreamWriter(filePath);
-            serializer.Serialize(stream, inv); stream.Close();
+            using (var stream = new StreamWriter(filePath))
+                serializer.Serialize(stream, inv);
         }
 
         private static string GetSendFilePath(Invoice invoice)
