@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
 using System.Xml.Serialization;
@@ -195,5 +197,14 @@ public class ServiceTests : IClassFixture<ServiceFixture>
             fixture.Stub.Data.Cajas = cajas;
             client.ForceRefreshConfiguration();
         }
+    }
+
+    [Fact]
+    public void SelfUpdateTakesEachLinkOfAListingLine()
+    {
+        var listing = Path.GetTempFileName();
+        File.WriteAllText(listing, "<a href=\"New.dll\">New.dll</a><br><a href=\"notes.txt\">notes.txt</a><br><a href=\"UpdateService.bat\">UpdateService.bat</a>");
+        var getUpdateFileNames = typeof(PromocionesService).GetMethod("GetUpdateFileNames", BindingFlags.NonPublic | BindingFlags.Static);
+        Assert.Equal(new[] { "New.dll", "UpdateService.bat" }, (IEnumerable<string>)getUpdateFileNames.Invoke(null, new object[] { new Uri(listing).AbsoluteUri }));
     }
 }

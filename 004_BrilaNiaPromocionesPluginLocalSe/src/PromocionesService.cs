@@ -34,6 +34,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
         private static Guid? SecurityToken;
         private static Guid? InvoicesToken;
         private static int UpdatesDownloadLeft;
+        private static bool UpdateDownloadFailed;
         private static string UpdateTempFolder;
         private static Dictionary<string, string> fileList = new Dictionary<string, string>();
         private static long sucursal = 0;
@@ -205,9 +206,11 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
 
                 using (var serviceClient = CreateServicesClient())
                 {
-                    var loginResult = Login(serviceClient);
-                    if (loginResult.IsValid)
-                        serviceClient.Logout(loginResult.SecurityToken);
+                    if (SecurityToken.HasValue)
+                        serviceClient.Logout(SecurityToken.Value);
+                    if (InvoicesToken.HasValue)
+                        serviceClient.Logout(InvoicesToken.Value);
+                    SecurityToken = InvoicesToken = null;
                 }
 
                 LogHelper.Log("Promociones Service has Stopped Successfully");
@@ -287,30 +290,44 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
             }
             catch (FaultException<SecurityTokenExpiredExcepcion> ex)
             {
-                serviceClient = CreateServicesClient();
-                using (serviceClient)
+                try
                 {
-                    Debug.Assert(SecurityToken != null, "SecurityToken != null");
-                    serviceClient.Logout(SecurityToken.Value);
+                    serviceClient = CreateServicesClient();
+                    using (serviceClient)
+                    {
+                        Debug.Assert(SecurityToken != null, "SecurityToken != null");
+                        serviceClient.Logout(SecurityToken.Value);
 
-                    loginResult = Login(serviceClient);
-                    if (!loginResult.IsValid) return;
+                        loginResult = Login(serviceClient);
+                        if (!loginResult.IsValid) return;
 
-                    SecurityToken = loginResult.SecurityToken;
+                        SecurityToken = loginResult.SecurityToken;
+                    }
+                }
+                catch (Exception e)
+                {
+                    LogHelper.Log(e);
                 }
                 LogHelper.Log(ex);
             }
             catch (FaultException<SecurityTokenInvalidExcepcion> ex)
             {
-                serviceClient = CreateServicesClient();
-                using (serviceClient)
+                try
                 {
-                    serviceClient.Logout(SecurityToken.Value);
+                    serviceClient = CreateServicesClient();
+                    using (serviceClient)
+                    {
+                        serviceClient.Logout(SecurityToken.Value);
 
-                    loginResult = Login(serviceClient);
-                    if (!loginResult.IsValid) return;
+                        loginResult = Login(serviceClient);
+                        if (!loginResult.IsValid) return;
 
-                    SecurityToken = loginResult.SecurityToken;
+                        SecurityToken = loginResult.SecurityToken;
+                    }
+                }
+                catch (Exception e)
+                {
+                    LogHelper.Log(e);
                 }
                 LogHelper.Log(ex);
             }
@@ -347,9 +364,9 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
                     var serializer = new XmlSerializer(typeof (InvoicePrivate));
                     foreach (var file in files)
                     {
-                        var reader = new StreamReader(file);
-                        var invoice = serializer.Deserialize(reader) as InvoicePrivate;
-                        reader.Close();
+                        InvoicePrivate invoice;
+                        using (var reader = new StreamReader(file))
+                            invoice = serializer.Deserialize(reader) as InvoicePrivate;
                         serviceClient.SendInvoice(InvoicesToken.Value, invoice, invoice.PromocionesAplicadasList, Sucursal);
                         File.Delete(file);
                     }
@@ -357,29 +374,43 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
             }
             catch (FaultException<SecurityTokenExpiredExcepcion> ex)
             {
-                serviceClient = CreateServicesClient();
-                using (serviceClient)
+                try
                 {
-                    serviceClient.Logout(InvoicesToken.Value);
+                    serviceClient = CreateServicesClient();
+                    using (serviceClient)
+                    {
+                        serviceClient.Logout(InvoicesToken.Value);
 
-                    loginResult = Login(serviceClient, false);
-                    if (!loginResult.IsValid) return;
+                        loginResult = Login(serviceClient, false);
+                        if (!loginResult.IsValid) return;
 
-                    InvoicesToken = loginResult.SecurityToken;
+                        InvoicesToken = loginResult.SecurityToken;
+                    }
+                }
+                catch (Exception e)
+                {
+                    LogHelper.Log(e);
                 }
                 LogHelper.Log(ex);
             }
             catch (FaultException<SecurityTokenInvalidExcepcion> ex)
             {
-                serviceClient = CreateServicesClient();
-                using (serviceClient)
+                try
                 {
-                    serviceClient.Logout(InvoicesToken.Value);
+                    serviceClient = CreateServicesClient();
+                    using (serviceClient)
+                    {
+                        serviceClient.Logout(InvoicesToken.Value);
 
-                    loginResult = Login(serviceClient, false);
-                    if (!loginResult.IsValid) return;
+                        loginResult = Login(serviceClient, false);
+                        if (!loginResult.IsValid) return;
 
-                    InvoicesToken = loginResult.SecurityToken;
+                        InvoicesToken = loginResult.SecurityToken;
+                    }
+                }
+                catch (Exception e)
+                {
+                    LogHelper.Log(e);
                 }
                 LogHelper.Log(ex);
             }
@@ -416,17 +447,21 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
                             UpdateTempFolder = Util.GetApplicationPath() + "AppTemp\\";
                             ClearFolderOrCreate(UpdateTempFolder);
                             UpdatesDownloadLeft = fileNames.Count();
+                            UpdateDownloadFailed = false;
 
                             foreach (var fileName in fileNames)
                                 fileList.Add(newVersionURL + fileName, UpdateTempFolder + fileName);
 
                             var count = fileList.Count >= 3 ? 3 : fileList.Count;
-                            for (int i = 0; i < count; i++)
+                            lock (fileList)
                             {
-                                var item = fileList.First();
-                                InitiateDownload(item.Key, item.Value,
-                                                 FileDownloadCompleted,
-                                                 item.Key);
+                                for (int i = 0; i < count; i++)
+                                {
+                                    var item = fileList.First();
+                                    InitiateDownload(item.Key, item.Value,
+                                                     FileDownloadCompleted,
+                                                     item.Key);
+                                }
                             }
                         }
                     }
@@ -448,22 +483,28 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
 
         private static void FileDownloadCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            if (e.Error != null)
-                LogHelper.Log(
-                    String.Format("Error al actualizar el archivo {0}: {1}\n\t{2}", e.UserState, e.Error.Message,
-                                  e.Error.StackTrace));
-            UpdatesDownloadLeft--;
-            if (fileList.Count > 0)
-                InitiateDownload(fileList.First().Key, fileList.First().Value, FileDownloadCompleted,
-                                 fileList.First().Key);
-
-            if (UpdatesDownloadLeft == 0)
+            lock (fileList)
             {
-                var FullPathToService = Assembly.GetExecutingAssembly().Location;
-                var file = new FileInfo(FullPathToService);
-                var batchPath = file.DirectoryName;
-                var param = "\"" + UpdateTempFolder + "\" \"" + batchPath + "\"";
-                Process.Start(batchPath + "\\UpdateService.bat",  param);
+                if (e.Error != null)
+                {
+                    UpdateDownloadFailed = true;
+                    LogHelper.Log(
+                        String.Format("Error al actualizar el archivo {0}: {1}\n\t{2}", e.UserState, e.Error.Message,
+                                      e.Error.StackTrace));
+                }
+                UpdatesDownloadLeft--;
+                if (fileList.Count > 0)
+                    InitiateDownload(fileList.First().Key, fileList.First().Value, FileDownloadCompleted,
+                                     fileList.First().Key);
+
+                if (UpdatesDownloadLeft == 0 && !UpdateDownloadFailed)
+                {
+                    var FullPathToService = Assembly.GetExecutingAssembly().Location;
+                    var file = new FileInfo(FullPathToService);
+                    var batchPath = file.DirectoryName;
+                    var param = "\"" + UpdateTempFolder + "\" \"" + batchPath + "\"";
+                    Process.Start(batchPath + "\\UpdateService.bat",  param);
+                }
             }
 
             ((IDisposable) sender).Dispose();
@@ -583,7 +624,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
             }
 
             var fileNames = new List<string>();
-            var hrefRegex = new Regex("<a href=\".*\">(?<name>.*)</a>", RegexOptions.IgnoreCase);
+            var hrefRegex = new Regex("<a href=\".*?\">(?<name>.*?)</a>", RegexOptions.IgnoreCase);
             foreach (Match href in hrefRegex.Matches(content))
             {
                 var trimmed = href.Groups[1].Value.Trim();
