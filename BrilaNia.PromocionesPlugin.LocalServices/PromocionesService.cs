@@ -43,7 +43,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
         private static AdminServiceReference.Caja[] cajasActivas;
         private static AdminServiceReference.VariableNegocio[] variablesNegocio;
         private static AdminServiceReference.TipoEmpleado[] tiposEmpleado;
-        private static bool empersaEnviaFacturas;
+        private static bool empresaEnviaFacturas;
 
         public PromocionesService()
         {
@@ -106,10 +106,10 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
             private set { tiposEmpleado = value; }
         }
 
-        public static bool EmpersaEnviaFacturas
+        public static bool EmpresaEnviaFacturas
         {
-            get { return empersaEnviaFacturas; }
-            private set { empersaEnviaFacturas = value; }
+            get { return empresaEnviaFacturas; }
+            private set { empresaEnviaFacturas = value; }
         }
 
         #endregion
@@ -170,7 +170,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
                         GrupoComisionesActivo = data.GrupoComisionesActivo;
                         VariablesNegocio = data.VariablesNegocio;
                         TiposEmpleado = data.TiposEmpleado;
-                        EmpersaEnviaFacturas = data.EmprsaEnviaFacturas;
+                        EmpresaEnviaFacturas = data.EmprsaEnviaFacturas;
                     }
                 }
 
@@ -239,7 +239,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
             {
                 if (Sucursal == 0)
                 {
-                    if (!RetirveSucursal())
+                    if (!RetrieveSucursal())
                         return;
                 }
 
@@ -258,7 +258,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
                     CajasActivas = serviceClient.GetCajasHabilitadas(SecurityToken.Value, Sucursal);
                     VariablesNegocio = serviceClient.GetVariablesSucursal(SecurityToken.Value, Sucursal);
                     TiposEmpleado = serviceClient.GetTiposEmpleadosSucursal(SecurityToken.Value, Sucursal);
-                    EmpersaEnviaFacturas = serviceClient.EmpresaEnviaFacturas(SecurityToken.Value, Sucursal);
+                    EmpresaEnviaFacturas = serviceClient.EmpresaEnviaFacturas(SecurityToken.Value, Sucursal);
 
                     var securityTimerInterval = serviceClient.GetSecurityTimerInterval(SecurityToken.Value, Sucursal);
                     if (securityTimerInterval.TotalSeconds != SecurityTimerInterval.TotalSeconds)
@@ -275,7 +275,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
                             GrupoComisionesActivo = GrupoComisionesActivo,
                             VariablesNegocio = VariablesNegocio,
                             TiposEmpleado = TiposEmpleado,
-                            EmprsaEnviaFacturas = EmpersaEnviaFacturas
+                            EmprsaEnviaFacturas = EmpresaEnviaFacturas
                         };
 
                     var path = Path.Combine(Util.GetApplicationPath("Security"), "Data.xml");
@@ -346,7 +346,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
             {
                 if (Sucursal == 0)
                 {
-                    if (!RetirveSucursal())
+                    if (!RetrieveSucursal())
                         return;
                 }
 
@@ -514,7 +514,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
 
         #region Private
 
-        private static bool RetirveSucursal()
+        private static bool RetrieveSucursal()
         {
             LogHelper.Log("Retrieving Registry Key 'SUCURSAL'");
             RegistryKey Key = null;
@@ -572,7 +572,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
             {
                 if (Sucursal == 0)
                 {
-                    if (!RetirveSucursal())
+                    if (!RetrieveSucursal())
                         return;
                 }
 
@@ -584,7 +584,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
                 CajasActivas = serviceClient.GetCajasHabilitadas(loginResult.SecurityToken, Sucursal);
                 VariablesNegocio = serviceClient.GetVariablesSucursal(loginResult.SecurityToken, Sucursal);
                 TiposEmpleado = serviceClient.GetTiposEmpleadosSucursal(loginResult.SecurityToken, Sucursal);
-                EmpersaEnviaFacturas = serviceClient.EmpresaEnviaFacturas(loginResult.SecurityToken, Sucursal);
+                EmpresaEnviaFacturas = serviceClient.EmpresaEnviaFacturas(loginResult.SecurityToken, Sucursal);
             }
             catch (Exception ex)
             {

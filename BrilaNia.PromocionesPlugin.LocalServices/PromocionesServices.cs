@@ -104,7 +104,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
                         if (deshabilitarPromo.Contains(promo.IDPromocion))
                             continue;
 
-                        var ret = ProcesadorReglas.getInstance().ExcecutePromo(promo.Promocion, invoice, contenedorObjetos);
+                        var ret = ProcesadorReglas.getInstance().ExecutePromo(promo.Promocion, invoice, contenedorObjetos);
 
                         //si el match de reglas no se cumple, sigo.  
                         if (ret == null)
@@ -150,7 +150,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
                 // confirmation time.
                 var promosResult = AnalizeInvoice(invoice, promotionsNOTApply, pos);
 
-                if (PromocionesService.EmpersaEnviaFacturas)
+                if (PromocionesService.EmpresaEnviaFacturas)
                 {
                     // Only sales with a real discount are saved for upload; sales with messages
                     // alone are returned but not stored.

@@ -37,7 +37,7 @@ namespace MileLio.CommisionsEngine
         /// Null when the rule does not hold or meets no information. A discount gives one DISCOUNT
         /// action when its amount is above zero and none otherwise; a gift gives one GIFT action.
         /// </summary>
-        public List<PromoAction> ExcecutePromo(Promocion promocion, Invoice invoice, ContenedorObjetos contenedor)
+        public List<PromoAction> ExecutePromo(Promocion promocion, Invoice invoice, ContenedorObjetos contenedor)
         {
             try
             {
