@@ -39,12 +39,12 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
         {
             try
             {
-                Caja caja = ValidatePOS(pos);
+                ValidatePOS(pos);
 
                 var grupo = PromocionesService.GrupoPromocionesActivo;
                 // No active group yields an empty array rather than null, so callers can iterate
                 // without checking.
-                if (grupo == null) return new PromocionEnGrupo[0] { };
+                if (grupo == null) return new PromocionEnGrupo[0];
 
                 return grupo.PromocionesEnGrupo;
             }
@@ -73,7 +73,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
         {
             try
             {
-                var caja = ValidatePOS(pos);
+                ValidatePOS(pos);
 
                 if (invoice == null)
                     throw new ArgumentNullException("factura");
@@ -232,7 +232,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
         /// </summary>
         public double CalculateComission(Invoice invoice, string sellerEmployeeType, string pos)
         {
-            var caja = ValidatePOS(pos);
+            ValidatePOS(pos);
 
             if (invoice == null)
                 throw new ArgumentNullException("factura");

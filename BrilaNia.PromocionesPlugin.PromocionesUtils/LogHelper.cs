@@ -15,13 +15,11 @@ namespace BrilaNia.PromocionesPlugin.PromocionesUtils
         /// </summary>
         public static void Log(Exception e, string appInfo = "")
         {
-            bool isError = true;
-            LogMessage((string.IsNullOrEmpty(appInfo) ? "" : appInfo + Environment.NewLine) + e.Message + Environment.NewLine + e.StackTrace, isError);
+            LogMessage((string.IsNullOrEmpty(appInfo) ? "" : appInfo + Environment.NewLine) + e.Message + Environment.NewLine + e.StackTrace, isError: true);
         }
         public static void Log(string message)
         {
-            bool isError = false;
-            LogMessage(message, isError);
+            LogMessage(message, isError: false);
         }
 
         /// <summary>

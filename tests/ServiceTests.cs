@@ -23,7 +23,7 @@ public class ServiceFixture : IDisposable
     public class Servicio : PromocionesService
     {
         public void Start() { OnStart(null); }
-        public void Stop() { OnStop(); }
+        public new void Stop() { OnStop(); }
     }
 
     public static readonly string SendFolder = Util.GetApplicationPath() + "Send\\";

@@ -1,4 +1,5 @@
 using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 using System.Collections.Generic;
 using System.IO;
 using ICSharpCode.SharpZipLib.Core;
@@ -14,7 +15,7 @@ namespace MileLio.Commons.Utils
             using (FileStream fsOut = File.Create(outPathname))
             {
                 ZipOutputStream zipStream = new ZipOutputStream(fsOut);
-                zipStream.SetLevel(9); // 9 is the highest compression
+                zipStream.SetLevel(Deflater.BEST_COMPRESSION);
 
                 foreach (var file in files)
                 {
