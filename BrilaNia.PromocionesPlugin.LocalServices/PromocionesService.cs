@@ -187,7 +187,7 @@ namespace BrilaNia.PromocionesPlugin.LocalServices
             SecurityTimerInterval = TimeSpan.FromMinutes(1);
             InvoiceSentTimerInterval = TimeSpan.FromMinutes(1);
             SecurityTimer = new Timer(SecurityTimer_Callback, null, TimeSpan.FromSeconds(10), SecurityTimerInterval);
-            SendFacturasTimer = new Timer(SendFacturasTimer_Callback, null, TimeSpan.FromSeconds(30), SecurityTimerInterval);
+            SendFacturasTimer = new Timer(SendFacturasTimer_Callback, null, TimeSpan.FromSeconds(30), InvoiceSentTimerInterval);
             UpdateTimer = new Timer(UpdateTimer_Callback, null, TimeSpan.FromMinutes(1), TimeSpan.FromMinutes(30));
         }
 
